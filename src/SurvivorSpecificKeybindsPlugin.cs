@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using Zio;
 using Zio.FileSystems;
 using static RoR2.UserProfile;
 namespace SurvivorSpecificKeybinds
