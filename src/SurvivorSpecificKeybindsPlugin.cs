@@ -134,9 +134,10 @@ namespace SurvivorSpecificKeybinds
                             continue;
                         }
                         SurvivorSpecificKeybindsSave inputsData = SurvivorSpecificKeybindsSave.FromXml(xdoc);
-                        // If FromXml fails it returns null, and that null is what gets stored
-                        // here.
-                        keyValuePairs[userProfile] = inputsData;
+                        // If FromXml fails it returns null, and the profile keeps its default
+                        // bindings.
+                        if (inputsData != null)
+                            keyValuePairs[userProfile] = inputsData;
                     }
                     catch (Exception ex)
                     {
