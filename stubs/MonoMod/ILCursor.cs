@@ -25,7 +25,7 @@ namespace MonoMod.Cil
         private readonly ILContext context;
 
         /// <summary>The cursor stands before the instruction at this index.</summary>
-        public int Index { get; set; }
+        private int index;
 
         public ILCursor(ILContext context) => this.context = context;
 
@@ -38,11 +38,11 @@ namespace MonoMod.Cil
         public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates)
         {
             var instructions = context.Method.Body.Instructions;
-            for (int i = Index; i + predicates.Length <= instructions.Count; i++)
+            for (int i = index; i + predicates.Length <= instructions.Count; i++)
             {
                 if (Enumerable.Range(0, predicates.Length).All(j => predicates[j](instructions[i + j])))
                 {
-                    Index = moveType == MoveType.After ? i + predicates.Length : i;
+                    index = moveType == MoveType.After ? i + predicates.Length : i;
                     return true;
                 }
             }
@@ -57,7 +57,7 @@ namespace MonoMod.Cil
         /// <summary>Calls the delegate's method, which takes its arguments from the stack: static methods only.</summary>
         public void EmitDelegate<T>(T del) where T : Delegate => Insert(Instruction.Create(OpCodes.Call, context.Method.Module.ImportReference(del.Method)));
 
-        private void Insert(Instruction instruction) => context.Method.Body.Instructions.Insert(Index++, instruction);
+        private void Insert(Instruction instruction) => context.Method.Body.Instructions.Insert(index++, instruction);
     }
 
     public static class ILPatternMatchingExt

@@ -16,15 +16,18 @@ namespace MonoMod.Cil
     {
         private const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
         private static readonly Dictionary<string, Emit.OpCode> opcodes = typeof(Emit.OpCodes).GetFields().Select(field => (Emit.OpCode)field.GetValue(null)).ToDictionary(opcode => opcode.Name);
+        private readonly string methodName;
         private readonly MethodInfo method;
         private readonly List<ILContext.Manipulator> manipulators = new List<ILContext.Manipulator>();
 
         /// <summary>What the game's method runs: its own body, or the manipulated one.</summary>
         public T Target { get; private set; }
 
+        /// <summary>The game's method of that name runs Target; its own body is orig_ and the name.</summary>
         public ILHook(Type type, string methodName)
         {
-            method = type.GetMethod(methodName, All);
+            this.methodName = methodName;
+            method = type.GetMethod("orig_" + methodName, All);
             Target = (T)method.CreateDelegate(typeof(T));
         }
 
@@ -43,6 +46,7 @@ namespace MonoMod.Cil
         private void Build()
         {
             var definition = ModuleDefinition.ReadModule(method.DeclaringType.Assembly.Location).GetType(method.DeclaringType.FullName).Methods.First(found => found.Name == method.Name);
+            definition.Name = methodName;
             foreach (var manipulator in manipulators)
                 manipulator(new ILContext(definition));
             Target = Compile(definition);

@@ -48,13 +48,13 @@ namespace IL.RoR2
 {
     public static class LocalUser
     {
-        internal static readonly ILHook<Action<global::RoR2.LocalUser>> rebuildControlChain = new ILHook<Action<global::RoR2.LocalUser>>(typeof(global::RoR2.LocalUser), "orig_RebuildControlChain");
+        internal static readonly ILHook<Action<global::RoR2.LocalUser>> rebuildControlChain = new ILHook<Action<global::RoR2.LocalUser>>(typeof(global::RoR2.LocalUser), "RebuildControlChain");
         public static event ILContext.Manipulator RebuildControlChain { add => rebuildControlChain.Add(value); remove => rebuildControlChain.Remove(value); }
     }
 
     public static class SaveSystem
     {
-        internal static readonly ILHook<On.RoR2.SaveSystem.orig_LoadUserProfiles> loadUserProfiles = new ILHook<On.RoR2.SaveSystem.orig_LoadUserProfiles>(typeof(global::RoR2.SaveSystem), "orig_LoadUserProfiles");
+        internal static readonly ILHook<On.RoR2.SaveSystem.orig_LoadUserProfiles> loadUserProfiles = new ILHook<On.RoR2.SaveSystem.orig_LoadUserProfiles>(typeof(global::RoR2.SaveSystem), "LoadUserProfiles");
         public static event ILContext.Manipulator LoadUserProfiles { add => loadUserProfiles.Add(value); remove => loadUserProfiles.Remove(value); }
     }
 }
