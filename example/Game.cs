@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using RoR2;
-using SurvivorSpecificKeybinds;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Zio.FileSystems;

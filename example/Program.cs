@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using RoR2;
 using SurvivorSpecificKeybinds.Example;
 
 // The example host: starts the game on a saves folder (first argument, else ./saves) with the plugin
@@ -10,10 +9,10 @@ Console.WriteLine("commands: settings | click <body> | bind <action> <key> | key
 
 void PrintRow()
 {
-    var row = Game.Row;
-    if (!row.gameObject.activeSelf) Console.WriteLine("survivor row: hidden during a run");
-    else if (Game.Portraits.Count == 0) Console.WriteLine("survivor row: no portraits");
-    else Console.WriteLine("survivor row: " + string.Join(" ", Game.Portraits.Select(portrait => portrait.rawImage.color.Equals(portrait.selectedColor) ? "[" + portrait.bodyName + "]" : portrait.bodyName)));
+    var portraits = Game.Portraits;
+    if (!Game.Row.gameObject.activeSelf) Console.WriteLine("survivor row: hidden during a run");
+    else if (portraits.Count == 0) Console.WriteLine("survivor row: no portraits");
+    else Console.WriteLine("survivor row: " + string.Join(" ", portraits.Select(portrait => portrait.rawImage.color.Equals(portrait.selectedColor) ? "[" + portrait.bodyName + "]" : portrait.bodyName)));
 }
 
 string line;
