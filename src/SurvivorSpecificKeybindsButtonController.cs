@@ -35,10 +35,10 @@ namespace SurvivorSpecificKeybinds
             {
                 // Creates an entry for this character if none exists, so editing starts from a
                 // stored map set.
-                SurvivorSpecificKeybindsData keybindSays = SurvivorSpecificKeybindsUtils.EnsureUserProfileSurvivorSpecificKeybindsData(userProfile, bodyName);
-                userProfile.keyboardMap = keybindSays.keyboardMap;
-                userProfile.mouseMap = keybindSays.mouseMap;
-                userProfile.joystickMap = keybindSays.joystickMap;
+                SurvivorSpecificKeybindsData data = SurvivorSpecificKeybindsUtils.EnsureUserProfileSurvivorSpecificKeybindsData(userProfile, bodyName);
+                userProfile.keyboardMap = data.keyboardMap;
+                userProfile.mouseMap = data.mouseMap;
+                userProfile.joystickMap = data.joystickMap;
             }
             // Bindings are applied to the first local user only, whichever profile was changed.
             LocalUser firstLocalUser = LocalUserManager.GetFirstLocalUser();

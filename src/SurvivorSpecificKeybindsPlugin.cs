@@ -74,9 +74,9 @@ namespace SurvivorSpecificKeybinds
         {
             ILCursor c = new ILCursor(il);
             // Fallback local index; the match below overwrites it with the index actually found.
-            int userProfile = 6;
+            int userProfileIndex = 6;
             if (!(c.TryGotoNext(MoveType.After,
-                x => x.MatchLdloc(out userProfile),
+                x => x.MatchLdloc(out userProfileIndex),
                 x => x.MatchCall<SaveSystem>(nameof(SaveSystem.AddLoadedUserProfile)))))
             {
 
@@ -85,11 +85,11 @@ namespace SurvivorSpecificKeybinds
             }
             // Inserted after AddLoadedUserProfile, so the profile is already registered when its
             // keybind file is read.
-            c.Emit(OpCodes.Ldloc, userProfile);
-            c.EmitDelegate<Action<UserProfile>>(UserProfileOrPvpBoss);
+            c.Emit(OpCodes.Ldloc, userProfileIndex);
+            c.EmitDelegate<Action<UserProfile>>(LoadSurvivorSpecificKeybinds);
         }
 
-        private static void UserProfileOrPvpBoss(UserProfile userProfile)
+        private static void LoadSurvivorSpecificKeybinds(UserProfile userProfile)
         {
             FileSystem storage = RoR2Application.cloudStorage;
             // Each profile gets its own folder named from its cleaned file name; the folder is
@@ -100,8 +100,8 @@ namespace SurvivorSpecificKeybinds
             {
                 storage.CreateDirectory(userProfileFilePath);
             }
-            var ring0Files = storage.EnumeratePaths(userProfileFilePath);
-            foreach (var file in ring0Files)
+            var files = storage.EnumeratePaths(userProfileFilePath);
+            foreach (var file in files)
             {
                 // Subdirectories are skipped; only files can hold saves.
                 if (!storage.FileExists(file))

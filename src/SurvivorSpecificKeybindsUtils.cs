@@ -156,8 +156,8 @@ namespace SurvivorSpecificKeybinds {
             }
             // The save record points at the same dictionary instance, so bodies added later are
             // picked up when the settings are saved without re-registering.
-            if (SurvivorSpecificKeybindsPlugin.keyValuePairs.TryGetValue(userProfile, out SurvivorSpecificKeybindsSave temp)) {
-                temp.keyValuePairs = survivorSpecificInputsData;
+            if (SurvivorSpecificKeybindsPlugin.keyValuePairs.TryGetValue(userProfile, out SurvivorSpecificKeybindsSave save)) {
+                save.keyValuePairs = survivorSpecificInputsData;
             } else {
                 SurvivorSpecificKeybindsPlugin.keyValuePairs[userProfile] = new SurvivorSpecificKeybindsSave {
                     keyValuePairs = survivorSpecificInputsData
