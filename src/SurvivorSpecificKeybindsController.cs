@@ -41,7 +41,7 @@ namespace SurvivorSpecificKeybinds
             if (buttonText)
                 Object.Destroy(buttonText.gameObject);
 
-            var iconsHolder = Object.Instantiate(SurvivorSpecificKeybindsPlugin.SurvivorIconsHolder, survivorSelector.transform);
+            Object.Instantiate(SurvivorSpecificKeybindsPlugin.SurvivorIconsHolder, survivorSelector.transform);
         }
     }
 }

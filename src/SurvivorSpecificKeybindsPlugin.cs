@@ -210,8 +210,6 @@ namespace SurvivorSpecificKeybinds
         private static void LocalUser_RebuildControlChain(ILContext il)
         {
             ILCursor c = new ILCursor(il);
-            int onBodyChangedField = 2;
-            ILLabel label = null;
             // Inserts the callback just before the onBodyChanged field is read, so bindings are
             // set when the body changes.
             if (c.TryGotoNext(
