@@ -1,7 +1,6 @@
 using RoR2;
 using UnityEngine;
 using UnityEngine.UI;
-using Zio.FileSystems;
 
 namespace SurvivorSpecificKeybinds
 {

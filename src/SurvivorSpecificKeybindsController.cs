@@ -1,7 +1,4 @@
-using RoR2;
 using UnityEngine;
-using UnityEngine.UI;
-using static RoR2.BodyCatalog;
 
 namespace SurvivorSpecificKeybinds
 {

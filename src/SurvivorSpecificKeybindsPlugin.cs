@@ -2,7 +2,6 @@ using BepInEx;
 using Mono.Cecil.Cil;
 using MonoMod.Cil;
 using RoR2;
-using RoR2BepInExPack.Utilities;
 using System;
 using System.IO;
 using System.Text;
@@ -12,7 +11,6 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Zio;
 using Zio.FileSystems;
-using static RoR2.UserProfile;
 namespace SurvivorSpecificKeybinds
 {
     [BepInPlugin(ModGuid, ModName, ModVer)]

@@ -54,9 +54,6 @@ namespace RoR2
         public static int survivorCount => survivorDefs.Length;
     }
 
-    /// <summary>Named by a using static only.</summary>
-    public static class BodyCatalog { }
-
     public class Language
     {
         private static readonly Dictionary<string, Language> languagesByName = new Dictionary<string, Language>();
