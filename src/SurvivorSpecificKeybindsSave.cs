@@ -12,9 +12,7 @@ namespace SurvivorSpecificKeybinds
         public Dictionary<string, SurvivorSpecificKeybindsData> keyValuePairs = new Dictionary<string, SurvivorSpecificKeybindsData>();
         public XDocument ToXml()
         {
-            List<object> list = new List<object>();
             XElement xSurvivorSpecificKeybinds = new XElement("SurvivorSpecificKeybinds");
-            list.Add(xSurvivorSpecificKeybinds);
             if (keyValuePairs != null)
             {
                 foreach (var survivor in keyValuePairs)
@@ -34,7 +32,7 @@ namespace SurvivorSpecificKeybinds
                     xSlot.Add(joystickMap);
                 }
             }
-            return new XDocument(list.ToArray());
+            return new XDocument(xSurvivorSpecificKeybinds);
         }
         public static SurvivorSpecificKeybindsSave FromXml(XDocument xDocument)
         {

@@ -186,7 +186,7 @@ namespace SurvivorSpecificKeybinds {
         public static FileOutput GetFileOutput(UserProfile userProfile) {
             // Strips a .xml or .cfg extension from the profile path and uses the rest as a folder,
             // e.g. "profiles/abc.xml" becomes "profiles/abc/SurvivorSpecificKeybinds.xml".
-            string text = userProfile.filePath.FullName.CleanString() + "/" + "SurvivorSpecificKeybinds.xml";
+            string text = userProfile.filePath.FullName.CleanString() + "/SurvivorSpecificKeybinds.xml";
             // Contents start empty; SaveFileOutput fills them before queuing.
             return new FileOutput {
                 fileReference = new FileReference {
@@ -269,8 +269,7 @@ namespace SurvivorSpecificKeybinds {
         }
 
         public static ConfigEntry<T> CreateConfig<T>(string sectionName, string configName, T defaultValue, string description) {
-            ConfigEntry<T> entry = SurvivorSpecificKeybindsPlugin.instance.Config.Bind<T>(sectionName, configName, defaultValue, description);
-            return entry;
+            return SurvivorSpecificKeybindsPlugin.instance.Config.Bind<T>(sectionName, configName, defaultValue, description);
         }
 
         public static string RemoveUpToAndIncluding(string source, string target, StringComparison comparison = StringComparison.Ordinal) {
