@@ -18,8 +18,6 @@ namespace MonoMod.Cil
 
     public enum MoveType { Before, After }
 
-    public class ILLabel { }
-
     public class ILCursor
     {
         private readonly ILContext context;
